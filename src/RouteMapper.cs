@@ -1,0 +1,16 @@
+using DotNetNuke.Web.Api;
+
+namespace jalbeLia.API.DNN
+{
+    public class RouteMapper : IServiceRouteMapper
+    {
+        #region IServicesRoutesMapper Members
+
+        public void RegisterRoutes(IMapRoute mapRouteManager)
+        {
+            mapRouteManager.MapHttpRoute("repo", "default", "{controller}/{action}", new[] { "jalbeLia.API.DNN.Controllers" });
+        }
+
+        #endregion
+    }
+}

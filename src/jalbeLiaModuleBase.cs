@@ -1,0 +1,18 @@
+using System;
+using DotNetNuke.Entities.Modules;
+using DotNetNuke.Entities.Modules.Actions;
+using System.Web;
+
+namespace jalbeLia.API.DNN
+{
+    public class jalbeLiaModuleBase : PortalModuleBase
+    {
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+
+            // Initialise our DI container, through our bootstrapper:
+            Bootstrapper.Initialise();
+        }
+    }
+}
