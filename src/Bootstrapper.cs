@@ -1,6 +1,6 @@
 using jalbeLia.API.Contracts;
 using jalbeLia.API.Repositories;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Web;
 using System.Web.Http;
 using Unity.WebApi;

@@ -1,6 +1,5 @@
 using System;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Modules.Actions;
 using System.Web;
 
 namespace jalbeLia.API.DNN

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Stubs.Global" Language="C#" %>
