@@ -134,12 +134,12 @@ namespace DotNetNuke.Entities.Users
         {
             lock (Users)
             {
-                string username = user.Username, email = user.Email;
+                var created = user;
                 if ((user.Membership.Password ?? "").Length < 7)
                     return UserCreateStatus.InvalidPassword;
-                if (Users.Any(u => string.Equals(u.Username, username, StringComparison.OrdinalIgnoreCase)))
+                if (Users.Any(u => u.Username == created.Username))
                     return UserCreateStatus.DuplicateUserName;
-                if (Users.Any(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase)))
+                if (Users.Any(u => u.Email == created.Email))
                     return UserCreateStatus.DuplicateEmail;
                 user.UserID = Users.Count + 1;
                 Users.Add(user);

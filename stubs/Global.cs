@@ -18,11 +18,10 @@ namespace Stubs
         {
             foreach (Assembly assembly in BuildManager.GetReferencedAssemblies())
             {
-                Type[] types;
-                try { types = assembly.GetTypes(); }
-                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                foreach (Type type in types.Where(t => typeof(IServiceRouteMapper).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
+                foreach (Type type in assembly.GetTypes().Where(t => typeof(IServiceRouteMapper).IsAssignableFrom(t) && t.IsClass))
+                {
                     ((IServiceRouteMapper)Activator.CreateInstance(type)).RegisterRoutes(this);
+                }
             }
         }
 

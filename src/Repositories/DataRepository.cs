@@ -15,7 +15,6 @@ namespace jalbeLia.API.Repositories
         private const string SelectCourses = "SELECT c.Id, c.Name, c.Description, c.IsAdvanced, CASE WHEN EXISTS (SELECT 1 FROM ChildCourses cc WHERE cc.CourseId = c.Id) THEN c.Id END FROM Courses c ";
         private const string AtSchool = " AND c.Id IN (SELECT CourseId FROM SchoolCourses WHERE SchoolId = @p0)";
         private const string ChildrenAtSchool = "WHERE c.Id IN (SELECT ChildCourseId FROM ChildCourses WHERE CourseId = @p1) AND c.CoreContentCategoryId = @p2" + AtSchool;
-        private const string RequiredCourses = "WHERE c.Id IN (SELECT r.CourseId FROM RequiredCourses r JOIN Endorsements e ON e.Id = r.EndorsementId WHERE r.DistrictId = @p0 AND e.Name = @p1)";
 
         public List<KeyValuePair<int, string>> GetAllDistricts()
         {
@@ -80,17 +79,23 @@ namespace jalbeLia.API.Repositories
 
         public List<GetContentCourses_Result> GetSTEMRequiredCourses(int districtId)
         {
-            return Query(SelectCourses + RequiredCourses + " ORDER BY c.Name", ContentCourse, districtId, "STEM");
+            return GetRequiredCourses(districtId, "STEM");
         }
 
         public List<GetContentCourses_Result> GetArtsAndHumanitiesRequiredCourses(int districtId)
         {
-            return Query(SelectCourses + RequiredCourses + " ORDER BY c.Name", ContentCourse, districtId, "Arts and Humanities");
+            return GetRequiredCourses(districtId, "Arts and Humanities");
         }
 
         public List<GetContentCourses_Result> GetMultidisciplinaryRequiredCourses(int districtId)
         {
-            return Query(SelectCourses + RequiredCourses + " ORDER BY c.Name", ContentCourse, districtId, "Multidisciplinary Studies");
+            return GetRequiredCourses(districtId, "Multidisciplinary Studies");
+        }
+
+        private static List<GetContentCourses_Result> GetRequiredCourses(int districtId, string endorsement)
+        {
+            return Query(SelectCourses + "WHERE c.Id IN (SELECT r.CourseId FROM RequiredCourses r JOIN Endorsements e ON e.Id = r.EndorsementId WHERE r.DistrictId = @p0 AND e.Name = @p1) ORDER BY c.Name",
+                ContentCourse, districtId, endorsement);
         }
 
         public List<KeyValuePair<int, decimal>> GetGradRequirementsForWizard(int schoolId, UserClick userClick)
