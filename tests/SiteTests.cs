@@ -26,13 +26,13 @@ namespace jalbeLia.Tests
             start.EnvironmentVariables["PORT"] = "8093";
             serve = Process.Start(start);
             //Showing the portal page starts the module, as in DNN.
-            for (int tries = 0; ; tries++)
+            for (int tries = 0; tries < 180; tries++)
             {
                 try
                 {
                     if (Client.GetAsync("/").Result.IsSuccessStatusCode) break;
                 }
-                catch (AggregateException) when (tries < 180)
+                catch (AggregateException)
                 {
                 }
                 Thread.Sleep(1000);
