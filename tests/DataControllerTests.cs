@@ -124,7 +124,9 @@ namespace jalbeLia.Tests
                 (List<KeyValuePair<int, decimal>>)controller.GetGradRequirementsForWizard(10));
             Assert.True(controller.FinishedInterestQuiz());
 
-            var clicks = (List<UserClick>)controller.GetUserClicks();
+            //Only administrators see everyone's clicks.
+            Assert.Throws<HttpResponseException>(() => controller.GetUserClicks());
+            var clicks = (List<UserClick>)Controller("", "Administrators").GetUserClicks();
             foreach (string click in new[] { "Finished Course Wizard", "Finished Interest Quiz" })
             {
                 Assert.Contains(clicks, c => c.WhatUserClicked == click && c.UserID == 7 && c.UserName == "sam" && c.UserEmail == "sam@example.com");

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -37,17 +36,23 @@ namespace jalbeLia.Tests
                 }
                 Thread.Sleep(1000);
             }
-            using (var connection = new SqliteConnection("Data Source=" + Folder + "/App_Data/jalbeLia.db"))
-            using (var command = new SqliteCommand(@"INSERT OR IGNORE INTO Districts VALUES (900, 'Test District');
+            Sql(@"INSERT OR IGNORE INTO Districts VALUES (900, 'Test District');
                 INSERT OR IGNORE INTO Schools VALUES (900, 900, 'Test School');
                 INSERT OR IGNORE INTO Courses (Id, CoreContentCategoryId, Name) VALUES (900, 4, 'Test Science');
-                INSERT OR IGNORE INTO RequiredCourses SELECT 900, Id, 900 FROM Endorsements WHERE Name = 'STEM';", connection))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+                INSERT OR IGNORE INTO RequiredCourses SELECT 900, Id, 900 FROM Endorsements WHERE Name = 'STEM';");
             Student.Email = Student.Username + "@example.com";
             Registered = Answer("RegisterNewStudent", Student);
+        }
+
+        public object Sql(string text, params object[] values)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + Folder + "/App_Data/jalbeLia.db"))
+            using (var command = new SqliteCommand(text, connection))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@" + i, values[i]);
+                connection.Open();
+                return command.ExecuteScalar();
+            }
         }
 
         public string Answer(string action, object value)
@@ -83,7 +88,7 @@ namespace jalbeLia.Tests
 
         private bool Clicked(string what)
         {
-            return Regex.IsMatch(site.Get("GetUserClicks"), what + "\",\"UserID\":\\d+,\"UserName\":\"" + site.Student.Username);
+            return (long)site.Sql("SELECT COUNT(*) FROM UserClicks WHERE WhatUserClicked = @0 AND UserName = @1", what, site.Student.Username) > 0;
         }
 
         [Fact]

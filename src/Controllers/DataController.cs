@@ -218,6 +218,11 @@ namespace jalbeLia.API.DNN.Controllers
         [AllowAnonymous, HttpGet]
         public object GetUserClicks()
         {
+            if (!this.UserInfo.IsSuperUser && !this.UserInfo.IsInRole("Administrators"))
+            {
+                throw new HttpResponseException(System.Net.HttpStatusCode.Unauthorized);
+            }
+
             return repo.GetUserClicks();
         }
 
