@@ -420,13 +420,13 @@ namespace jalbeLia.API.DNN.Controllers
 
                 output.Html = string.Format("<html><head><style type=\"text/css\">{0}</style></head><body>{1}<br /><hr />{2}</body></html>", output.Css, header, output.Html);
 
-                output.Html = output.Html.Replace("/portals/0/Images/", System.Web.Hosting.HostingEnvironment.MapPath("~/portals/0/Images/"));
+                output.Html = output.Html.Replace("/portals/0/Images/", Request.RequestUri.GetLeftPart(UriPartial.Authority) + "/portals/0/Images/");
 
                 var globalConfig = new Pechkin.GlobalConfig();
                 var pechkin = Pechkin.Factory.Create(globalConfig);
 
                 //Convert HTML String to Byte Array PDF
-                var htmlContent = pechkin.Convert(new Pechkin.ObjectConfig().SetPrintBackground(true).SetAllowLocalContent(true).SetLoadImages(true).SetScreenMediaType(true).SetCreateExternalLinks(true), output.Html);
+                var htmlContent = pechkin.Convert(new Pechkin.ObjectConfig().SetPrintBackground(true).SetAllowLocalContent(false).SetLoadImages(true).SetScreenMediaType(true).SetCreateExternalLinks(true), output.Html);
 
                 //Save PDF to physical location
                 string pdfFolder = Path.GetFullPath(System.Web.Hosting.HostingEnvironment.MapPath("~/PdfOutput")).TrimEnd(Path.DirectorySeparatorChar);
