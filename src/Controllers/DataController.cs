@@ -299,7 +299,7 @@ namespace jalbeLia.API.DNN.Controllers
         [AllowAnonymous, HttpGet]
         public KeyValuePair<int, string> GetStudentUserSchool()
         {
-            if (string.IsNullOrEmpty(this.UserInfo.Profile["SchoolId"].ToString()))
+            if (string.IsNullOrEmpty(this.UserInfo.Profile["SchoolId"]))
             {
                 if (this.UserInfo.IsSuperUser || this.UserInfo.IsInRole("Administrators"))
                 {
