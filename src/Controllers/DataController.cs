@@ -42,7 +42,7 @@ namespace jalbeLia.API.DNN.Controllers
             var httpContext = (HttpContextWrapper)result;
             var us = (UserInfo)httpContext.Items["UserInfo"];
 
-            int districtId = int.Parse(us.Profile.ProfileProperties["DistrictId"].PropertyValue);
+            int.TryParse(us.Profile["DistrictId"], out int districtId);
 
             return repo.GetAllSchools(districtId);
         }
@@ -376,7 +376,7 @@ namespace jalbeLia.API.DNN.Controllers
             var httpContext = (HttpContextWrapper)result;
             var us = (UserInfo)httpContext.Items["UserInfo"];
 
-            int districtId = int.Parse(us.Profile.ProfileProperties["DistrictId"].PropertyValue);
+            int.TryParse(us.Profile["DistrictId"], out int districtId);
 
             return this.repo.GetSTEMRequiredCourses(districtId);
         }
