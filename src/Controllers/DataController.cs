@@ -426,7 +426,7 @@ namespace jalbeLia.API.DNN.Controllers
                 var pechkin = Pechkin.Factory.Create(globalConfig);
 
                 //Convert HTML String to Byte Array PDF
-                var htmlContent = pechkin.Convert(new Pechkin.ObjectConfig().SetPrintBackground(true).SetAllowLocalContent(false).SetLoadImages(true).SetScreenMediaType(true).SetCreateExternalLinks(true), output.Html);
+                var pdfContent = pechkin.Convert(new Pechkin.ObjectConfig().SetPrintBackground(true).SetAllowLocalContent(false).SetLoadImages(true).SetScreenMediaType(true).SetCreateExternalLinks(true), output.Html);
 
                 //Save PDF to physical location
                 string pdfFolder = Path.GetFullPath(System.Web.Hosting.HostingEnvironment.MapPath("~/PdfOutput")).TrimEnd(Path.DirectorySeparatorChar);
@@ -436,7 +436,7 @@ namespace jalbeLia.API.DNN.Controllers
                     throw new ArgumentException("Invalid file name.", "output");
                 }
                 FileStream f = new FileStream(savePath, FileMode.Create);
-                f.Write(htmlContent, 0, htmlContent.Length);
+                f.Write(pdfContent, 0, pdfContent.Length);
                 f.Close();
 
                 //Send PDF to email
