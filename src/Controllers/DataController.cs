@@ -175,8 +175,7 @@ namespace jalbeLia.API.DNN.Controllers
             finalResult.Add(new KeyValuePair<int, List<ScheduleWizardResult>>(2, social_studies));
 
             //Science Courses
-            var science = GetScheduleWizardResults(ref allChildCourses, schoolId, 4, "1,2,3,4", false, true);
-            finalResult.Add(science);
+            finalResult.Add(GetScheduleWizardResults(ref allChildCourses, schoolId, 4, "1,2,3,4", false, true));
 
             //Languages Other Than English Courses
             finalResult.Add(GetScheduleWizardResults(ref allChildCourses, schoolId, 6, "1,2,3,4", true, false));
