@@ -186,8 +186,8 @@ namespace jalbeLia.API.DNN.Controllers
             //Personal Financial Literacy and Economics Courses
             finalResult.Add(GetScheduleWizardResults(ref allChildCourses, schoolId, 5, "1,2,3,4", false, false));
             
-            var contentCoursecourses = new List<GetContentCourses_Result>();
-            var contentCourseResults = GetContentCourseResults(ref contentCoursecourses, schoolId);            
+            var allChildContentCourses = new List<GetContentCourses_Result>();
+            var contentCourseResults = GetContentCourseResults(ref allChildContentCourses, schoolId);            
 
             return new KeyValuePair<List<KeyValuePair<int, List<ScheduleWizardResult>>>, List<KeyValuePair<KeyValuePair<int, string>, List<ContentCourseResult>>>>(finalResult, contentCourseResults);
         }
