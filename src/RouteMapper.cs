@@ -4,7 +4,7 @@ namespace jalbeLia.API.DNN
 {
     public class RouteMapper : IServiceRouteMapper
     {
-        #region IServicesRoutesMapper Members
+        #region IServiceRouteMapper Members
 
         public void RegisterRoutes(IMapRoute mapRouteManager)
         {
