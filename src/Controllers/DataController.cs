@@ -169,10 +169,10 @@ namespace jalbeLia.API.DNN.Controllers
             finalResult.Add(GetScheduleWizardResults(ref allChildCourses, schoolId, 3, "1,2,3,4", false, true));
 
             //Social Studies Courses
-            var social_studies = new List<ScheduleWizardResult>();
-            social_studies.Add(GetWorldHistory(schoolId, 67, 2));
-            social_studies.Add(GetWorldGeography(schoolId, 63, 2));
-            finalResult.Add(new KeyValuePair<int, List<ScheduleWizardResult>>(2, social_studies));
+            var socialStudies = new List<ScheduleWizardResult>();
+            socialStudies.Add(GetWorldHistory(schoolId, 67, 2));
+            socialStudies.Add(GetWorldGeography(schoolId, 63, 2));
+            finalResult.Add(new KeyValuePair<int, List<ScheduleWizardResult>>(2, socialStudies));
 
             //Science Courses
             finalResult.Add(GetScheduleWizardResults(ref allChildCourses, schoolId, 4, "1,2,3,4", false, true));
