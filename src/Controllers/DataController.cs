@@ -40,9 +40,9 @@ namespace jalbeLia.API.DNN.Controllers
             object result;
             Request.Properties.TryGetValue("MS_HttpContext", out result);
             var httpContext = (HttpContextWrapper)result;
-            var us = (UserInfo)httpContext.Items["UserInfo"];
+            var user = (UserInfo)httpContext.Items["UserInfo"];
 
-            int.TryParse(us.Profile["DistrictId"], out int districtId);
+            int.TryParse(user.Profile["DistrictId"], out int districtId);
 
             return repo.GetAllSchools(districtId);
         }
@@ -373,9 +373,9 @@ namespace jalbeLia.API.DNN.Controllers
             Request.Properties.TryGetValue("MS_HttpContext", out result);
 
             var httpContext = (HttpContextWrapper)result;
-            var us = (UserInfo)httpContext.Items["UserInfo"];
+            var user = (UserInfo)httpContext.Items["UserInfo"];
 
-            int.TryParse(us.Profile["DistrictId"], out int districtId);
+            int.TryParse(user.Profile["DistrictId"], out int districtId);
 
             return this.repo.GetSTEMRequiredCourses(districtId);
         }
@@ -400,11 +400,11 @@ namespace jalbeLia.API.DNN.Controllers
                 object result;
                 Request.Properties.TryGetValue("MS_HttpContext", out result);
                 var httpContext = (HttpContextWrapper)result;
-                var us = (UserInfo)httpContext.Items["UserInfo"];
+                var user = (UserInfo)httpContext.Items["UserInfo"];
 
 
                 var school = this.repo.GetSchool(int.Parse(output.SchoolId));
-                string header = string.Format("<div class='pull-left'><h4>{0} - {1}</h4></div><div class='pull-right'><h5>{2}</h5></div>", us.DisplayName, school.Value, DateTime.Now.ToShortDateString());
+                string header = string.Format("<div class='pull-left'><h4>{0} - {1}</h4></div><div class='pull-right'><h5>{2}</h5></div>", user.DisplayName, school.Value, DateTime.Now.ToShortDateString());
                 string path = string.Format("PdfOutput/{0}", output.FileName);
 
                 string css = GetCss(System.Web.Hosting.HostingEnvironment.MapPath("~/portals/_default/default.css"));
@@ -439,7 +439,7 @@ namespace jalbeLia.API.DNN.Controllers
                 f.Close();
 
                 //Send PDF to email
-                if (output.EmailPdf && us.Email != null)
+                if (output.EmailPdf && user.Email != null)
                 {
                     this.repo.AddUserClick(this.GetUserClick("Email PDF"));
                     List<Attachment> listAttachments = new List<Attachment>();
@@ -448,12 +448,12 @@ namespace jalbeLia.API.DNN.Controllers
 
                     DotNetNuke.Services.Mail.Mail.SendEmail("ScheduleOutput@planner.example",
                                                             "ScheduleOutput@planner.example",
-                                                            us.Email,
+                                                            user.Email,
                                                             "Your MapMyGrad Schedule Output!",
                                                             "Nice work! Here's a map of your Texas Grad Plan and remember, this is not a forever decision. Talk with your parent, counselor or teacher about the details!",
                                                             listAttachments);
 
-                    return us.Email;
+                    return user.Email;
                 }
                 else
                 {
