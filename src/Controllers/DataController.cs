@@ -80,7 +80,7 @@ namespace jalbeLia.API.DNN.Controllers
 
             foreach (var parentCourse in parentCourses)
             {
-                //Instantiate ParentCourseWithChildCourses object
+                //Instantiate ScheduleWizardResult object
                 var childCoursesResult = new ScheduleWizardResult();
 
                 //SET parent course by assigning the iteration object
